@@ -1,0 +1,235 @@
+using System;
+using System.Collections.Generic;
+using Newtonsoft.Json;
+using ModuleShared;
+using System.Net.Http;
+
+namespace StorePlugin.Stores;
+
+
+internal class SpigetCategory : IStoreCategory
+{
+    [JsonProperty("id")]
+    public string Id { get; set; } = "";
+    [JsonProperty("name")]
+    public string Name { get; set; } = "";
+    public string Description { get; set; } = "";
+    public string IconUrl { get; set; } = "";
+    public string IconName { get; set; } = "";
+}
+
+//Data returned when using multiple resources endpoint
+public class SpigetResource
+{
+    #region Properties
+    [JsonProperty("id")]
+    public int Id { get; set; }
+    [JsonProperty("name")]
+    public string Name { get; set; } = string.Empty;
+    [JsonProperty("tag")]
+    public string Tag { get; set; } = string.Empty;
+    [JsonProperty("contributors")]
+    public string Contributors { get; set; } = string.Empty;
+    [JsonProperty("file")]
+    public SpigetFile File { get; set; } = new SpigetFile();
+    [JsonProperty("testedVersions")]
+    public string[] TestedVersions { get; set; } = [];
+    [JsonProperty("links")]
+    public Dictionary<string, string> Links { get; set; } = [];
+    [JsonProperty("icon")]
+    public SpigetIcon Icon { get; set; } = new SpigetIcon();
+    [JsonProperty("likes")]
+    public int Likes { get; set; }
+    [JsonProperty("currency")]
+    public string Currency { get; set; } = string.Empty;
+    /// <summary>
+    /// Rating has no default and stays null when the field is absent.
+    /// </summary>
+    [JsonProperty("rating")]
+    public Rating Rating { get; set; }
+    [JsonProperty("releaseDate")]
+    public int ReleaseDate { get; set; }
+    [JsonProperty("updateDate")]
+    public int UpdateDate { get; set; }
+    [JsonProperty("downloads")]
+    public int Downloads { get; set; }
+    [JsonProperty("author")]
+    public IdEntry Author { get; set; } = new IdEntry();
+    [JsonProperty("category")]
+    public IdEntry Category { get; set; } = new IdEntry();
+    [JsonProperty("version")]
+    public SpigetVersion Version { get; set; } = new SpigetVersion();
+    [JsonProperty("reviews")]
+    public IdEntry[] Reviews { get; set; } = [];
+    [JsonProperty("versions")]
+    public IdEntry[] Versions { get; set; } = [];
+    [JsonProperty("updates")]
+    public IdEntry[] Updates { get; set; } = [];
+    [JsonProperty("description")]
+    public string Description { get; set; } = string.Empty;
+    [JsonProperty("documentation")]
+    public string Documentation { get; set; } = string.Empty;
+    [JsonProperty("external")]
+    public bool External { get; set; }
+    [JsonProperty("sourceCodeLink")]
+    public string SourceCodeLink { get; set; } = string.Empty;
+    [JsonProperty("donationLink")]
+    public string DonationLink { get; set; } = string.Empty;
+    [JsonProperty("premium")]
+    public bool Premium { get; set; }
+    [JsonProperty("price")]
+    public int Price { get; set; }
+    public override string ToString()
+    {
+        return $"{Name} ({Id})";
+    }
+    #endregion
+}
+
+public class SpigetFile
+{
+    [JsonProperty("type")]
+    public string Type { get; set; } = string.Empty;
+    [JsonProperty("size")]
+    public decimal Size { get; set; }
+    [JsonProperty("sizeUnit")]
+    public string SizeUnit { get; set; } = string.Empty;
+    [JsonProperty("url")]
+    public string Url { get; set; } = string.Empty;
+    [JsonProperty("externalUrl")]
+    public string ExternalUrl { get; set; } = string.Empty;
+}
+
+public class Rating
+{
+    [JsonProperty("count")]
+    public int Count { get; set; }
+    [JsonProperty("average")]
+    public decimal Average { get; set; }
+}
+
+public class SpigetIcon
+{
+    [JsonProperty("url")]
+    public string Url { get; set; } = string.Empty;
+    [JsonProperty("data")]
+    public string Data { get; set; } = string.Empty;
+}
+
+public class IdEntry
+{
+    [JsonProperty("id")]
+    public int Id { get; set; }
+}
+
+public class SpigetVersion
+{
+    [JsonProperty("id")]
+    public int Id { get; set; }
+    [JsonProperty("uuid")]
+    public string UUID { get; set; } = string.Empty;
+}
+
+
+/// <summary>
+/// Adapts a Spiget listing record; fields not in the listing response are left as empty arrays or
+/// strings.
+/// </summary>
+internal class SpigetEntry : IStoreEntry
+{
+    [JsonIgnore]
+    internal readonly SpigetResource res;
+    public SpigetEntry(SpigetResource spigetResource)
+    {
+        res = spigetResource;
+        Dependencies = [];
+        Provides = [];
+        SourceUrl = "";
+        ScreenshotUrls = [];
+        InstalledVersion = "";
+    }
+    public string Id => res.Id.ToString();
+    public string Slug => res.Id.ToString();
+    public string Name => res.Name;
+    /// <summary>
+    /// Description and Tags both come from the short tag, since the listing carries no separate
+    /// summary.
+    /// </summary>
+    public string Description => res.Tag;
+    /// <summary>
+    /// Version is the version UUID, while DownloadUrl uses the numeric version id.
+    /// </summary>
+    public string Version => res.Version.UUID;
+    public string AuthorName => ""; // No response when listing multiple
+    public string AuthorId => res.Author.Id.ToString();
+    public string[] Tags => [res.Tag];
+    public string[] Categories => [res.Category.Id.ToString()]; // Ids Look up in categories
+    public string[] Dependencies { get; }
+    public string[] Provides { get; }
+    public int DownloadCount => res.Downloads;
+
+    /// <summary>
+    /// Order matters: an external URL wins, then an empty file URL falls back to a versioned
+    /// download endpoint, and otherwise the relative file URL is joined to the resource base.
+    /// </summary>
+    public string DownloadUrl
+    {
+        get
+        {
+            if (!string.IsNullOrWhiteSpace(res.File?.ExternalUrl))
+                return res.File.ExternalUrl;
+            if (string.IsNullOrWhiteSpace(res.File?.Url))
+                return $"{SpigetStore.ServerBaseURI}resources/{Id.ToString()}/download?version={res.Version.Id}";
+            else
+                return SpigetStore.ResourceBaseURI + res.File.Url;
+        }
+    }
+
+    public string SourceUrl { get; set; }
+
+    public string IconUrl
+    {
+        get
+        {
+            // Inline icon data takes priority and becomes a data URI, and only without it is the
+            // relative icon URL used.
+            if (string.IsNullOrWhiteSpace(res.Icon.Data))
+            {
+                if (string.IsNullOrWhiteSpace(res.Icon.Url))
+                    return string.Empty;
+                else
+                    return SpigetStore.ResourceBaseURI + res.Icon.Url;
+            }
+            else
+                return "data:image/jpg;base64," + res.Icon.Data;
+        }
+    }
+
+    public string DiscussionUrl => "https://www.spigotmc.org/resources/" + Id;
+    public string[] ScreenshotUrls { get; set; }
+    public int? RatingStars { get; set; }
+    /// <summary>
+    /// Likes are reported as the rating count, and RatingStars is never set here.
+    /// </summary>
+    public int? RatingCount => res.Likes;
+    /// <summary>
+    /// The size is rounded up and sizeUnit is ignored, so 1.2 gives 2 in whatever unit the API
+    /// reported.
+    /// </summary>
+    public int SizeKB => (int)Math.Ceiling(res.File.Size);
+    public bool IsInstalled { get; set; }
+    public string InstalledVersion { get; set; }
+    public DateTime? InstalledDate { get; set; }
+    public bool Disabled { get; set; }
+    public bool AutoUpdate { get; set; }
+
+    public override string ToString()
+    {
+        return Name + " (" + Id + ")";
+    }
+
+    public static SpigetEntry From(SpigetResource res)
+    {
+        return new(res);
+    }
+}
