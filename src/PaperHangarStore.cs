@@ -77,7 +77,7 @@ internal class PaperHangarStore(IApplicationWrapper app, IRunningTasksManager ta
     /// Entries live for fifteen minutes and are shared by GetEntry and Search, keyed by project id.
     /// </summary>
     private readonly InMemoryCache<string, PaperHangarEntry> EntryCache = new(TimeSpan.FromMinutes(15));
-    private static readonly string ApiBase = "https://hangar.papermc.io/api/v1";
+    private static readonly string ApiBase = Environment.GetEnvironmentVariable("HANGAR_API") ?? "https://hangar.papermc.io/api/v1";
     public override string Name => "Hangar";
     public override string Description => "Hangar allows you to find and download the best Paper plugins, Velocity plugins or Waterfall plugins for your Minecraft server";
     public override string LogoUrl => "https://hangar.papermc.io/_nuxt/hangar-logo.DNKyJEtq.svg";

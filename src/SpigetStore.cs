@@ -233,3 +233,9 @@ internal class SpigetEntry : IStoreEntry
         return new(res);
     }
 }
+
+internal class SpigetStore
+{
+    public static readonly string ServerBaseURI = Environment.GetEnvironmentVariable("SPIGET_API") ?? "https://api.spiget.org/v2/";
+    public static readonly string ResourceBaseURI = "https://www.spigotmc.org/";
+}
