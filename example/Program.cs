@@ -30,6 +30,10 @@ switch (args[1])
         else
             Print(entry);
         break;
+    case "categories":
+        foreach (var category in await store.GetCategories())
+            Console.WriteLine($"{category.Id}: {category.Name}");
+        break;
 }
 return 0;
 

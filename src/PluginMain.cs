@@ -9,5 +9,5 @@ namespace StorePlugin;
 /// </summary>
 public class PluginMain(IApplicationWrapper app, IRunningTasksManager tasks)
 {
-    public List<StoreBase> Stores { get; } = [new PaperHangarStore(app, tasks)];
+    public List<StoreBase> Stores { get; } = [new PaperHangarStore(app, tasks), new SpigetStore(app, tasks)];
 }

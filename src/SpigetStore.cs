@@ -2,7 +2,9 @@ using System;
 using System.Collections.Generic;
 using Newtonsoft.Json;
 using ModuleShared;
+using System.Linq;
 using System.Net.Http;
+using System.Threading.Tasks;
 
 namespace StorePlugin.Stores;
 
@@ -234,8 +236,49 @@ internal class SpigetEntry : IStoreEntry
     }
 }
 
-internal class SpigetStore
+/// <summary>
+/// Spiget's index of SpigotMC resources, for browsing only: it has no install code.
+/// </summary>
+internal class SpigetStore(IApplicationWrapper app, IRunningTasksManager tasks) : StoreBase(app, tasks)
 {
     public static readonly string ServerBaseURI = Environment.GetEnvironmentVariable("SPIGET_API") ?? "https://api.spiget.org/v2/";
     public static readonly string ResourceBaseURI = "https://www.spigotmc.org/";
+    public override string Name => "Spiget";
+    public override string Description => "Spiget lists the resources on SpigotMC for your Minecraft server";
+    public override string LogoUrl => "https://spiget.org/favicon.ico";
+    public override string BrandColor1 => "#ed8106";
+    public override string BrandColor2 => "#000";
+    public override string BrandColor3 => "#fff";
+
+    public override async Task<IStoreEntry?> GetEntry(string id)
+    {
+        var response = await HttpClient.GetAsync($"{ServerBaseURI}resources/{id}");
+        if (!response.IsSuccessStatusCode)
+            return null;
+        var resource = JsonConvert.DeserializeObject<SpigetResource>(await response.Content.ReadAsStringAsync());
+        return resource == null ? null : SpigetEntry.From(resource);
+    }
+
+    /// <summary>
+    /// Spiget counts pages from 1 where the store counts from 0, and reports only the number of
+    /// pages, so the total is that number times pageSize.
+    /// </summary>
+    public override async Task<PagedStoreRecords> Search(IStoreEntryType entryType, string searchTerm, int page = 0, int pageSize = 50)
+    {
+        var response = await HttpClient.GetAsync($"{ServerBaseURI}search/resources/{Uri.EscapeDataString(searchTerm)}?size={pageSize}&page={page + 1}");
+        if (!response.IsSuccessStatusCode)
+            return PagedStoreRecords.Empty;
+        var resources = JsonConvert.DeserializeObject<List<SpigetResource>>(await response.Content.ReadAsStringAsync()) ?? [];
+        var pageCount = response.Headers.TryGetValues("X-Page-Count", out var pages) && int.TryParse(pages.First(), out var count) ? count : 0;
+        return new PagedStoreRecords(pageCount * pageSize, page, pageSize, [.. resources.Select(SpigetEntry.From)]);
+    }
+
+    public override async Task<List<IStoreCategory>> GetCategories()
+    {
+        var response = await HttpClient.GetAsync($"{ServerBaseURI}categories");
+        if (!response.IsSuccessStatusCode)
+            return [];
+        var categories = JsonConvert.DeserializeObject<List<SpigetCategory>>(await response.Content.ReadAsStringAsync());
+        return [.. categories ?? []];
+    }
 }

@@ -25,6 +25,11 @@ public abstract class StoreBase(IApplicationWrapper app, IRunningTasksManager ta
     public virtual bool Unavailable => false;
     public abstract Task<IStoreEntry?> GetEntry(string id);
     public abstract Task<PagedStoreRecords> Search(IStoreEntryType entryType, string searchTerm, int page = 0, int pageSize = 50);
+
+    /// <summary>
+    /// The categories behind the ids in the store's entries; none unless the store has them.
+    /// </summary>
+    public virtual Task<List<IStoreCategory>> GetCategories() => Task.FromResult<List<IStoreCategory>>([]);
 }
 
 /// <summary>

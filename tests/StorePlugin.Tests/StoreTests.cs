@@ -58,6 +58,7 @@ public class StoreTests
     {
         Assert.Null(await Store<PaperHangarStore>().GetEntry("999"));
         Assert.Null(await Store<PaperHangarStore>().GetEntry("104"));
+        Assert.Null(await Store<SpigetStore>().GetEntry("999"));
     }
 
     [Fact]
@@ -70,5 +71,60 @@ public class StoreTests
         Assert.Equal("kept", value);
         Thread.Sleep(300);
         Assert.False(cache.TryGetValue("a", out _));
+    }
+
+    [Fact]
+    public async Task SpigetSearchFindsMatchingResources()
+    {
+        var found = await Store<SpigetStore>().Search(host, "chat", 0, 2);
+
+        Assert.Equal(["Chat Filter", "Chat Games"], found.Records.Select(e => e.Name));
+        Assert.Equal(4, found.Total);
+    }
+
+    [Fact]
+    public async Task SpigetEntryGivesOneResource()
+    {
+        var entry = await Store<SpigetStore>().GetEntry("2002");
+
+        Assert.Equal("Chat Games", entry!.Name);
+        Assert.Equal("v-7002", entry.Version);
+        Assert.Equal(["4"], entry.Categories);
+    }
+
+    [Fact]
+    public async Task SpigetCategoriesNameTheIds()
+    {
+        var categories = await Store<SpigetStore>().GetCategories();
+
+        Assert.Equal(["4: Chat", "5: Tools"], categories.Select(c => $"{c.Id}: {c.Name}"));
+        Assert.Empty(await Store<PaperHangarStore>().GetCategories());
+    }
+
+    [Fact]
+    public async Task SpigetStorePagesCountFromZero()
+    {
+        var found = await Store<SpigetStore>().Search(host, "chat", 1, 2);
+
+        Assert.Equal(["Chat Items"], found.Records.Select(e => e.Name));
+    }
+
+    [Fact]
+    public void SpigetDownloadAndIconUrlsTakeTheirBranchesInOrder()
+    {
+        SpigetEntry Entry(SpigetFile file, SpigetIcon icon) =>
+            SpigetEntry.From(new() { Id = 7, File = file, Icon = icon, Version = new() { Id = 70 } });
+
+        var external = Entry(new() { ExternalUrl = "https://example.org/x", Url = "resources/x" }, new() { Data = "aWNvbg==", Url = "data/7.jpg" });
+        Assert.Equal("https://example.org/x", external.DownloadUrl);
+        Assert.Equal("data:image/jpg;base64,aWNvbg==", external.IconUrl);
+
+        var relative = Entry(new() { Url = "resources/x" }, new() { Url = "data/7.jpg" });
+        Assert.Equal(SpigetStore.ResourceBaseURI + "resources/x", relative.DownloadUrl);
+        Assert.Equal(SpigetStore.ResourceBaseURI + "data/7.jpg", relative.IconUrl);
+
+        var none = Entry(new(), new());
+        Assert.Equal(SpigetStore.ServerBaseURI + "resources/7/download?version=70", none.DownloadUrl);
+        Assert.Equal("", none.IconUrl);
     }
 }
