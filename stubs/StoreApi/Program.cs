@@ -55,15 +55,15 @@ public static class StoreApiServer
 
         if (path.EndsWith("/hangar/api/v1/projects/search"))
         {
-            var found = Named(projects, query["query"] ?? "").Select(WithoutVersions).ToList();
-            return new JObject { ["result"] = new JArray(found.Skip(Number("offset")).Take(Number("limit"))), ["pagination"] = new JObject { ["count"] = found.Count } };
+            var found = Named(projects, query["query"] ?? "").ToList();
+            return new JObject { ["result"] = new JArray(found.Skip(Number("offset")).Take(Number("limit")).Select(WithoutVersions)), ["pagination"] = new JObject { ["count"] = found.Count } };
         }
         if ((m = Regex.Match(path, "/hangar/api/v1/projects/([^/]+)(/versions)?$")).Success)
         {
             var project = ById(projects, Uri.UnescapeDataString(m.Groups[1].Value));
-            if (project == null || !m.Groups[2].Success)
-                return project == null ? null : WithoutVersions(project);
-            return new JArray(project["versions"]!.Take(Number("limit")));
+            if (project == null)
+                return null;
+            return m.Groups[2].Success ? new JArray(project["versions"]!.Take(Number("limit"))) : WithoutVersions(project);
         }
         if ((m = Regex.Match(path, "/spiget/v2/search/resources/([^/]+)$")).Success)
         {
