@@ -51,11 +51,10 @@ internal class PaperHangarEntry : IStoreEntry
     /// empty URL.
     /// </summary>
     public string DownloadUrl => VersionInfo.Files.FirstOrDefault()?.DownloadUrl ?? "";
-    public string SourceUrl => Project.Links.Source ?? "";
+    public string SourceUrl => Project.Links?.Source ?? "";
     public string IconUrl => Project.LogoUrl ?? "";
     /// <summary>
-    /// Links is null-checked here but not in SourceUrl, so a project without links fails there and
-    /// gives an empty string here.
+    /// Links is null-checked here as in SourceUrl, so a project without links gives an empty string.
     /// </summary>
     public string DiscussionUrl => Project.Links?.Discord ?? "";
     public string[] ScreenshotUrls => [];

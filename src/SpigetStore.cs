@@ -215,10 +215,9 @@ internal class SpigetEntry : IStoreEntry
     /// </summary>
     public int? RatingCount => res.Likes;
     /// <summary>
-    /// The size is rounded up and sizeUnit is ignored, so 1.2 gives 2 in whatever unit the API
-    /// reported.
+    /// The size is turned from sizeUnit into kilobytes and rounded up, so 1.2 MB gives 1229.
     /// </summary>
-    public int SizeKB => (int)Math.Ceiling(res.File.Size);
+    public int SizeKB => (int)Math.Ceiling(res.File.Size * (res.File.SizeUnit switch { "MB" => 1024, "GB" => 1024 * 1024, _ => 1 }));
     public bool IsInstalled { get; set; }
     public string InstalledVersion { get; set; }
     public DateTime? InstalledDate { get; set; }
