@@ -181,7 +181,7 @@ internal class SpigetEntry : IStoreEntry
             if (!string.IsNullOrWhiteSpace(res.File?.ExternalUrl))
                 return res.File.ExternalUrl;
             if (string.IsNullOrWhiteSpace(res.File?.Url))
-                return $"{SpigetStore.ServerBaseURI}resources/{Id.ToString()}/download?version={res.Version.Id}";
+                return $"{SpigetStore.ServerBaseURI}resources/{Id}/download?version={res.Version.Id}";
             else
                 return SpigetStore.ResourceBaseURI + res.File.Url;
         }
